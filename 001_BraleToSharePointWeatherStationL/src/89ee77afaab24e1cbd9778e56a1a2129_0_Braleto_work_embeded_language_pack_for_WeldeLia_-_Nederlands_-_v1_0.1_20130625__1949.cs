@@ -103,7 +103,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL
             }
         }
 
-        internal static System.Guid MivaLioSolutionId
+        internal static System.Guid CcWSSolutionId
         {
             get
             {

@@ -56,7 +56,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.TimerJobs
             // cause is only visible in the log file.
             try
             {
-                LogInformation.WriteLog("In excute method for Adding Resources to WebApplication : " + this.WebApplication.DisplayName, "Excute");
+                LogInformation.WriteLog("Entered Excute of the Timer service for Deleting Resources for WebApplication : " + this.WebApplication.DisplayName, "Excute");
 
                 // Get SolutionID
                 if (SPFarm.Local.Properties[Constants.WeldeLiaSolutionId] != null)
@@ -102,7 +102,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.TimerJobs
             }
             catch (System.Exception ex)
             {
-                LogInformation.WriteLog("Exception occured in Excute : " + ex.ToString(), "Excute");
+                LogInformation.WriteLog("Exception occured in Excute for Deleting Resources : " + ex.ToString(), "Excute");
             }
         }
     }

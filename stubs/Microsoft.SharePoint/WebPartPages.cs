@@ -1,0 +1,169 @@
+// Stand-in of SharePoint's object model (Microsoft.SharePoint.WebPartPages), not SharePoint itself:
+// the web part base class, and the web part page with its tool pane and web part store.
+namespace Microsoft.SharePoint.WebPartPages
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Reflection;
+    using System.Web;
+    using System.Web.UI;
+    using System.Web.UI.WebControls;
+    using System.Web.UI.WebControls.WebParts;
+
+    /// <summary>
+    /// Base of SharePoint's web parts. Mono's System.Web web part has no CreateEditorParts, so it is
+    /// declared here, where the tool pane calls it.
+    /// </summary>
+    public abstract class WebPart : System.Web.UI.WebControls.WebParts.WebPart
+    {
+        /// <summary>
+        /// Creates the editor parts of the tool pane.
+        /// </summary>
+        /// <returns>The editor parts.</returns>
+        public new virtual EditorPartCollection CreateEditorParts()
+        {
+            return new EditorPartCollection();
+        }
+    }
+
+    /// <summary>
+    /// A page holding web parts in its markup. The public read/write properties that a web part
+    /// declares are kept per page and web part ID when its tool pane applies changes, and are given
+    /// back to the web part each time the page builds it. The query ?ToolPaneView=2&amp;WebPartID=ID
+    /// opens the tool pane of web part ID.
+    /// </summary>
+    public class WebPartPage : Page
+    {
+        private static readonly Dictionary<string, Dictionary<string, object>> Store = new Dictionary<string, Dictionary<string, object>>();
+
+        private WebPart editedPart;
+
+        private EditorPartCollection editorParts;
+
+        private Label toolPaneMessage;
+
+        /// <summary>
+        /// Gives the kept properties back to the web parts and builds the tool pane.
+        /// </summary>
+        /// <param name="e">The event data.</param>
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            foreach (var part in FindWebParts(this))
+            {
+                Dictionary<string, object> values;
+                lock (Store)
+                {
+                    Store.TryGetValue(this.StoreKey(part), out values);
+                }
+
+                foreach (var property in values == null ? new PropertyInfo[0] : StoredProperties(part))
+                {
+                    property.SetValue(part, values[property.Name], null);
+                }
+            }
+
+            if (this.Request.QueryString["ToolPaneView"] == "2")
+            {
+                this.CreateToolPane(FindWebParts(this).First(part => part.ID == this.Request.QueryString["WebPartID"]));
+            }
+        }
+
+        /// <summary>
+        /// Fills the editor parts from the web part when the tool pane opens.
+        /// </summary>
+        /// <param name="e">The event data.</param>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (this.editorParts != null && !this.IsPostBack)
+            {
+                foreach (EditorPart editorPart in this.editorParts)
+                {
+                    editorPart.SyncChanges();
+                }
+            }
+        }
+
+        private static IEnumerable<WebPart> FindWebParts(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(child => child is WebPart ? new[] { (WebPart)child } : FindWebParts(child));
+        }
+
+        private static IEnumerable<PropertyInfo> StoredProperties(WebPart part)
+        {
+            for (var type = part.GetType(); type != typeof(WebPart); type = type.BaseType)
+            {
+                foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(item => item.CanRead && item.CanWrite))
+                {
+                    yield return property;
+                }
+            }
+        }
+
+        private string StoreKey(WebPart part)
+        {
+            return this.AppRelativeVirtualPath + "|" + part.ID;
+        }
+
+        private void CreateToolPane(WebPart part)
+        {
+            this.editedPart = part;
+            this.editorParts = part.CreateEditorParts() ?? new EditorPartCollection();
+            var pane = new Panel { ID = "ToolPane" };
+            this.Form.Controls.Add(pane);
+            foreach (EditorPart editorPart in this.editorParts)
+            {
+                // EditorPart.WebPartToEdit has no setter: .NET sets it internally, Mono keeps a field.
+                var setter = typeof(EditorPart).GetMethod("SetWebPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (setter != null)
+                {
+                    setter.Invoke(editorPart, new object[] { part });
+                }
+                else
+                {
+                    typeof(EditorPart).GetField("webPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editorPart, part);
+                }
+
+                pane.Controls.Add(editorPart);
+            }
+
+            this.toolPaneMessage = new Label { ID = "ToolPaneMessage", CssClass = "ms-error" };
+            var ok = new Button { ID = "OK", Text = "OK" };
+            ok.Click += this.OnToolPaneOk;
+            var cancel = new Button { ID = "Cancel", Text = "Cancel" };
+            cancel.Click += (sender, args) => this.Response.Redirect(this.Request.Path);
+            pane.Controls.Add(this.toolPaneMessage);
+            pane.Controls.Add(ok);
+            pane.Controls.Add(cancel);
+        }
+
+        /// <summary>
+        /// Applies the editor parts' changes and keeps the web part's properties; an error is shown
+        /// in the tool pane and nothing is kept.
+        /// </summary>
+        private void OnToolPaneOk(object sender, EventArgs e)
+        {
+            try
+            {
+                if (this.editorParts.Cast<EditorPart>().Any(editorPart => !editorPart.ApplyChanges()))
+                {
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                this.toolPaneMessage.Text = HttpUtility.HtmlEncode(ex.Message);
+                return;
+            }
+
+            lock (Store)
+            {
+                Store[this.StoreKey(this.editedPart)] = StoredProperties(this.editedPart).ToDictionary(property => property.Name, property => property.GetValue(this.editedPart, null));
+            }
+
+            this.Response.Redirect(this.Request.Path);
+        }
+    }
+}
