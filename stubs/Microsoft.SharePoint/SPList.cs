@@ -70,7 +70,8 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// Creates a list from a template: the template's fields and rows.
+        /// Creates a list from a template: the template's fields and rows. A title in use throws
+        /// SPException.
         /// </summary>
         /// <param name="title">The title.</param>
         /// <param name="description">The description.</param>
@@ -78,6 +79,11 @@ namespace Microsoft.SharePoint
         /// <returns>The id of the new list.</returns>
         public Guid Add(string title, string description, SPListTemplate template)
         {
+            if (this.lists.Any(existing => string.Equals(existing.Title, title, StringComparison.OrdinalIgnoreCase)))
+            {
+                throw new SPException("A list titled '" + title + "' already exists.");
+            }
+
             var content = XDocument.Load(new MemoryStream(template.Content)).Root;
             var list = new SPList(this.web, title, description, "Lists/" + title, content.Element("Fields").Elements("Field").Select(field => (string)field.Attribute("Name")));
             foreach (var row in content.Element("Rows").Elements("Row"))

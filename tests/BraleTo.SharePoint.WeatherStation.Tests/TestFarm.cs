@@ -39,8 +39,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
             Assert.Equal(0, layout.ExitCode);
             Environment.SetEnvironmentVariable("SP_HIVE_ROOT", this.HivePath);
             Environment.SetEnvironmentVariable("SP_WEB_APPLICATION_PATH", this.SitePath);
-            SPFarm.Reset();
-            SPContext.Current = new SPContext(new SPSite("http://localhost/").RootWeb);
+            this.Restart();
         }
 
         public static string RepositoryRoot
@@ -86,6 +85,15 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
         {
             this.Site.Features.Add(InstallerFeatureId);
             SPTimerService.RunDueJobs();
+        }
+
+        /// <summary>
+        /// Builds the farm again from the hive, as a restart of the host does.
+        /// </summary>
+        public void Restart()
+        {
+            SPFarm.Reset();
+            SPContext.Current = new SPContext(new SPSite("http://localhost/").RootWeb);
         }
 
         public void Dispose()
