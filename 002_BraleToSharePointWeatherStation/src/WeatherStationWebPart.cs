@@ -711,7 +711,7 @@ namespace BraleTo.SharePoint.WeatherStation
             request = WebRequest.Create(CurrentLocation);
             request.Timeout = 20000; // 20 seconds
 
-            return request.BeginGetResponse(cb, request);
+            return request.BeginGetResponse(cb, data);
         }
 
         private void OnRequestCompleted(IAsyncResult asyncResult)
@@ -722,11 +722,10 @@ namespace BraleTo.SharePoint.WeatherStation
             }
             
 
-            WebResponse response = request.EndGetResponse(asyncResult);
-            System.IO.Stream responseStream = response.GetResponseStream();
-
             try
             {
+                WebResponse response = request.EndGetResponse(asyncResult);
+                System.IO.Stream responseStream = response.GetResponseStream();
                 XmlTextReader reader = new XmlTextReader(responseStream);
                 reader.XmlResolver = null;
                 XmlDocument doc = MsnWeatherRssHelper.ConvertRssToXml(reader);

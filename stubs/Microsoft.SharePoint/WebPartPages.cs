@@ -6,6 +6,7 @@ namespace Microsoft.SharePoint.WebPartPages
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
+    using System.Threading;
     using System.Web;
     using System.Web.UI;
     using System.Web.UI.WebControls;
@@ -82,6 +83,53 @@ namespace Microsoft.SharePoint.WebPartPages
                 foreach (EditorPart editorPart in this.editorParts)
                 {
                     editorPart.SyncChanges();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs the asynchronous tasks the web parts registered as ASP.NET on .NET runs them: the page
+        /// goes on once a task's end handler (or timeout handler) has returned, and an error of the
+        /// end handler fails the request. Mono's Page goes on as soon as the operation completes,
+        /// while the end handler may still run on another thread, and renders without its results.
+        /// </summary>
+        /// <param name="e">The event data.</param>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            var registered = typeof(Page).GetField("serialTasks", BindingFlags.NonPublic | BindingFlags.Instance);
+            var tasks = (List<PageAsyncTask>)registered.GetValue(this) ?? new List<PageAsyncTask>();
+            registered.SetValue(this, null);
+            foreach (var task in tasks)
+            {
+                Exception error = null;
+                using (var ended = new ManualResetEvent(false))
+                {
+                    AsyncCallback end = result =>
+                    {
+                        try
+                        {
+                            task.EndHandler(result);
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                        }
+                        finally
+                        {
+                            ended.Set();
+                        }
+                    };
+                    var operation = task.BeginHandler(this, EventArgs.Empty, end, task.State);
+                    if (!ended.WaitOne(this.AsyncTimeout))
+                    {
+                        task.TimeoutHandler(operation);
+                    }
+                }
+
+                if (error != null)
+                {
+                    throw new HttpException("An asynchronous task of the page failed.", error);
                 }
             }
         }

@@ -1,0 +1,48 @@
+namespace BraleTo.SharePoint.WeatherStation.Tests
+{
+    using System.IO;
+    using Xunit;
+
+    /// <summary>
+    /// J1: the forecast web part on the running site, used as a browser uses it.
+    /// </summary>
+    public class ForecastTests : IClassFixture<RunningSite>
+    {
+        private readonly RunningSite site;
+
+        public ForecastTests(RunningSite site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void ForecastOfThePickedCityShowsOnceTheFeatureIsActive()
+        {
+            var browser = new Browser();
+            this.site.SetFeature(TestFarm.InstallerFeatureId, "Activate");
+            RunningSite.WaitFor(() => browser.Get(string.Empty).Contains("The Weather Station feature is not activated on this site collection."), 30);
+            Assert.DoesNotContain("<select", browser.Get(string.Empty));
+
+            this.site.SetFeature(TestFarm.WeatherStationFeatureId, "Activate");
+            var page = browser.PostBack("default.aspx", browser.Get(string.Empty), "ddlCountrySelection", "United States");
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "Seattle");
+
+            Assert.Contains("<th>Monday<br /><img", page);
+            Assert.Contains("<th>Wednesday<br /><img", page);
+            Assert.DoesNotContain("Thursday", page);
+            Assert.Contains("<td>10&#176;C / 50&#176;F</td>", page);
+            Assert.Contains("<td>5&#176;C / 41&#176;F</td>", page);
+            Assert.Contains("<td>90%</td>", page);
+
+            page = browser.PostBack("default.aspx", page, "ddlCountrySelection", "United Kingdom");
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "London");
+            Assert.Contains("<th>Tuesday<br />Light Rain</th>", page);
+            Assert.Contains("<td>13&#176;C / 55.4&#176;F</td>", page);
+
+            File.Delete(Path.Combine(this.site.Root, "site", "feeds", "newyork.xml"));
+            page = browser.PostBack("default.aspx", page, "ddlCountrySelection", "United States");
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "New York");
+            Assert.Contains("<p>The weather feed of this city could not be read.</p>", page);
+        }
+    }
+}
