@@ -97,6 +97,11 @@ namespace Microsoft.SharePoint.WebPartPages
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
+            if (this.editorParts != null)
+            {
+                ClearCachedClientIds(this.Form.FindControl("ToolPane"));
+            }
+
             var registered = typeof(Page).GetField("serialTasks", BindingFlags.NonPublic | BindingFlags.Instance);
             var tasks = (List<PageAsyncTask>)registered.GetValue(this) ?? new List<PageAsyncTask>();
             registered.SetValue(this, null);
@@ -137,6 +142,20 @@ namespace Microsoft.SharePoint.WebPartPages
         private static IEnumerable<WebPart> FindWebParts(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(child => child is WebPart ? new[] { (WebPart)child } : FindWebParts(child));
+        }
+
+        /// <summary>
+        /// Lets the controls of the tool pane compute their client ids again. Mono keeps the id a
+        /// control computed before it was added to its naming container (.NET computes it again), so
+        /// an editor part's script would not find its text box.
+        /// </summary>
+        private static void ClearCachedClientIds(Control control)
+        {
+            typeof(Control).GetMethod("ClearCachedClientID", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, null);
+            foreach (Control child in control.Controls)
+            {
+                ClearCachedClientIds(child);
+            }
         }
 
         private static IEnumerable<PropertyInfo> StoredProperties(WebPart part)

@@ -19,8 +19,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
         public void ForecastOfThePickedCityShowsOnceTheFeatureIsActive()
         {
             var browser = new Browser();
-            this.site.SetFeature(TestFarm.InstallerFeatureId, "Activate");
-            RunningSite.WaitFor(() => browser.Get(string.Empty).Contains("The Weather Station feature is not activated on this site collection."), 30);
+            this.site.InstallResources();
             Assert.DoesNotContain("<select", browser.Get(string.Empty));
 
             this.site.SetFeature(TestFarm.WeatherStationFeatureId, "Activate");

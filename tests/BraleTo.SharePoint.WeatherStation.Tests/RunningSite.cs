@@ -54,6 +54,15 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
         }
 
         /// <summary>
+        /// Activates the installer feature and waits for its timer job to copy the resources.
+        /// </summary>
+        public void InstallResources()
+        {
+            this.SetFeature(TestFarm.InstallerFeatureId, "Activate");
+            WaitFor(() => new Browser().Get(string.Empty).Contains("The Weather Station feature is not activated on this site collection."), 30);
+        }
+
+        /// <summary>
         /// Presses Activate or Deactivate of a feature on the Site collection features page.
         /// </summary>
         public void SetFeature(Guid featureId, string action)
@@ -101,12 +110,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
         /// </summary>
         public string PostBack(string path, string page, string name, string text)
         {
-            var fields = new Dictionary<string, string>();
-            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-            {
-                fields[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
-            }
-
+            var fields = HiddenFields(page);
             foreach (Match list in Regex.Matches(page, "<select name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 var options = Regex.Matches(list.Groups[2].Value, "<option (selected=\"selected\" )?value=\"([^\"]*)\">([^<]*)</option>").Cast<Match>();
@@ -124,6 +128,31 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
                 }
             }
 
+            return this.Submit(path, fields);
+        }
+
+        /// <summary>
+        /// Submits the page's form with the given fields (name, value, name, value, ...) filled in.
+        /// </summary>
+        public string Submit(string path, string page, params string[] values)
+        {
+            var fields = HiddenFields(page);
+            for (var i = 0; i < values.Length; i += 2)
+            {
+                fields[values[i]] = values[i + 1];
+            }
+
+            return this.Submit(path, fields);
+        }
+
+        private static Dictionary<string, string> HiddenFields(string page)
+        {
+            return Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(hidden => hidden.Groups[1].Value, hidden => HttpUtility.HtmlDecode(hidden.Groups[2].Value));
+        }
+
+        private string Submit(string path, Dictionary<string, string> fields)
+        {
             return this.Post(path, string.Join("&", fields.Select(field => field.Key + "=" + HttpUtility.UrlEncode(field.Value))));
         }
 
