@@ -44,6 +44,8 @@ namespace Microsoft.SharePoint.WebPartPages
 
         private Label toolPaneMessage;
 
+        private readonly List<ManualResetEvent> taskEnds = new List<ManualResetEvent>();
+
         /// <summary>
         /// Gives the kept properties back to the web parts and builds the tool pane.
         /// </summary>
@@ -88,10 +90,10 @@ namespace Microsoft.SharePoint.WebPartPages
         }
 
         /// <summary>
-        /// Runs the asynchronous tasks the web parts registered as ASP.NET on .NET runs them: the page
-        /// goes on once a task's end handler (or timeout handler) has returned, and an error of the
-        /// end handler fails the request. Mono's Page goes on as soon as the operation completes,
-        /// while the end handler may still run on another thread, and renders without its results.
+        /// Makes each asynchronous task the web parts registered signal when its end (or timeout)
+        /// handler has returned. Mono's Page goes on as soon as a task's operation completes, while
+        /// the end handler may still run on another thread; the page then waits for the signals
+        /// before it renders, as ASP.NET on .NET does.
         /// </summary>
         /// <param name="e">The event data.</param>
         protected override void OnPreRender(EventArgs e)
@@ -103,40 +105,25 @@ namespace Microsoft.SharePoint.WebPartPages
             }
 
             var registered = typeof(Page).GetField("serialTasks", BindingFlags.NonPublic | BindingFlags.Instance);
-            var tasks = (List<PageAsyncTask>)registered.GetValue(this) ?? new List<PageAsyncTask>();
-            registered.SetValue(this, null);
-            foreach (var task in tasks)
+            var tasks = (List<PageAsyncTask>)registered.GetValue(this);
+            if (tasks != null)
             {
-                Exception error = null;
-                using (var ended = new ManualResetEvent(false))
-                {
-                    AsyncCallback end = result =>
-                    {
-                        try
-                        {
-                            task.EndHandler(result);
-                        }
-                        catch (Exception ex)
-                        {
-                            error = ex;
-                        }
-                        finally
-                        {
-                            ended.Set();
-                        }
-                    };
-                    var operation = task.BeginHandler(this, EventArgs.Empty, end, task.State);
-                    if (!ended.WaitOne(this.AsyncTimeout))
-                    {
-                        task.TimeoutHandler(operation);
-                    }
-                }
-
-                if (error != null)
-                {
-                    throw new HttpException("An asynchronous task of the page failed.", error);
-                }
+                registered.SetValue(this, tasks.Select(this.SignalEnd).ToList());
             }
+        }
+
+        /// <summary>
+        /// Waits until the end handlers of the asynchronous tasks have returned.
+        /// </summary>
+        /// <param name="e">The event data.</param>
+        protected override void OnPreRenderComplete(EventArgs e)
+        {
+            foreach (var ended in this.taskEnds)
+            {
+                ended.WaitOne(this.AsyncTimeout);
+            }
+
+            base.OnPreRenderComplete(e);
         }
 
         private static IEnumerable<WebPart> FindWebParts(Control control)
@@ -167,6 +154,24 @@ namespace Microsoft.SharePoint.WebPartPages
                     yield return property;
                 }
             }
+        }
+
+        private PageAsyncTask SignalEnd(PageAsyncTask task)
+        {
+            var ended = new ManualResetEvent(false);
+            this.taskEnds.Add(ended);
+            Func<EndEventHandler, EndEventHandler> signal = handler => result =>
+            {
+                try
+                {
+                    handler(result);
+                }
+                finally
+                {
+                    ended.Set();
+                }
+            };
+            return new PageAsyncTask(task.BeginHandler, signal(task.EndHandler), signal(task.TimeoutHandler), task.State, task.ExecuteInParallel);
         }
 
         private string StoreKey(WebPart part)
