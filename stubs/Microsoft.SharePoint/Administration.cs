@@ -129,10 +129,7 @@ namespace Microsoft.SharePoint.Administration
             this.DeployedWebApplications = new Collection<SPWebApplication>();
         }
 
-        /// <summary>
-        /// Gets the solution id.
-        /// </summary>
-        public Guid Id { get; private set; }
+        internal Guid Id { get; private set; }
 
         /// <summary>
         /// Gets the web applications the solution is deployed to.

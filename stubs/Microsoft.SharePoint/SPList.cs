@@ -130,10 +130,7 @@ namespace Microsoft.SharePoint
         /// </summary>
         public string Title { get; private set; }
 
-        /// <summary>
-        /// Gets the description.
-        /// </summary>
-        public string Description { get; private set; }
+        internal string Description { get; private set; }
 
         /// <summary>
         /// Gets the web of the list.
@@ -406,10 +403,7 @@ namespace Microsoft.SharePoint
             this.Files = new SPFileCollection(list, this);
         }
 
-        /// <summary>
-        /// Gets the site relative URL.
-        /// </summary>
-        public string Url { get; private set; }
+        internal string Url { get; private set; }
 
         /// <summary>
         /// Gets the files.
@@ -498,10 +492,7 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPListItem Item { get; private set; }
 
-        /// <summary>
-        /// Gets the name.
-        /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         internal byte[] Content { get; private set; }
     }
@@ -517,10 +508,7 @@ namespace Microsoft.SharePoint
             this.Content = content;
         }
 
-        /// <summary>
-        /// Gets the name.
-        /// </summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         internal byte[] Content { get; private set; }
     }

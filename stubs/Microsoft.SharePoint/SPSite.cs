@@ -451,12 +451,6 @@ namespace Microsoft.SharePoint
     /// </summary>
     public enum SPFeatureScope
     {
-        /// <summary>Farm scope.</summary>
-        Farm,
-
-        /// <summary>Web application scope.</summary>
-        WebApplication,
-
         /// <summary>Site collection scope.</summary>
         Site,
 

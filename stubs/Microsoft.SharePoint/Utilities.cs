@@ -48,14 +48,8 @@ namespace Microsoft.SharePoint.WebControls
     /// </summary>
     public enum SPControlMode
     {
-        /// <summary>No mode.</summary>
-        Invalid,
-
         /// <summary>Viewing.</summary>
-        Display,
-
-        /// <summary>Editing.</summary>
-        Edit
+        Display
     }
 
     /// <summary>

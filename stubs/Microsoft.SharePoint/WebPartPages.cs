@@ -38,13 +38,13 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         private static readonly Dictionary<string, Dictionary<string, object>> Store = new Dictionary<string, Dictionary<string, object>>();
 
+        private readonly List<ManualResetEvent> taskEnds = new List<ManualResetEvent>();
+
         private WebPart editedPart;
 
         private EditorPartCollection editorParts;
 
         private Label toolPaneMessage;
-
-        private readonly List<ManualResetEvent> taskEnds = new List<ManualResetEvent>();
 
         /// <summary>
         /// Gives the kept properties back to the web parts and builds the tool pane.
