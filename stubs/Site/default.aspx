@@ -1,5 +1,6 @@
 <%@ Page Language="C#" Inherits="Microsoft.SharePoint.WebPartPages.WebPartPage" %>
 <%@ Register TagPrefix="WeatherStation" Namespace="BraleTo.SharePoint.WeatherStation" Assembly="BraleTo.SharePoint.WeatherStation" %>
+<%-- Stand-in of a SharePoint web part page (not SharePoint): the Weather Station web part, with the tool pane of the stand-in page class. --%>
 <!DOCTYPE html>
 <html>
 <head runat="server">
