@@ -53,15 +53,19 @@ namespace Microsoft.SharePoint.WebPartPages
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            foreach (var part in FindWebParts(this))
+            var parts = FindWebParts(this).ToList();
+            foreach (var part in parts)
             {
                 Dictionary<string, object> values;
                 lock (Store)
                 {
-                    Store.TryGetValue(this.StoreKey(part), out values);
+                    if (!Store.TryGetValue(this.StoreKey(part), out values))
+                    {
+                        continue;
+                    }
                 }
 
-                foreach (var property in values == null ? new PropertyInfo[0] : StoredProperties(part))
+                foreach (var property in StoredProperties(part))
                 {
                     property.SetValue(part, values[property.Name], null);
                 }
@@ -69,7 +73,7 @@ namespace Microsoft.SharePoint.WebPartPages
 
             if (this.Request.QueryString["ToolPaneView"] == "2")
             {
-                this.CreateToolPane(FindWebParts(this).First(part => part.ID == this.Request.QueryString["WebPartID"]));
+                this.CreateToolPane(parts.First(part => part.ID == this.Request.QueryString["WebPartID"]));
             }
         }
 
@@ -187,17 +191,8 @@ namespace Microsoft.SharePoint.WebPartPages
             this.Form.Controls.Add(pane);
             foreach (EditorPart editorPart in this.editorParts)
             {
-                // EditorPart.WebPartToEdit has no setter: .NET sets it internally, Mono keeps a field.
-                var setter = typeof(EditorPart).GetMethod("SetWebPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (setter != null)
-                {
-                    setter.Invoke(editorPart, new object[] { part });
-                }
-                else
-                {
-                    typeof(EditorPart).GetField("webPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editorPart, part);
-                }
-
+                // EditorPart.WebPartToEdit has no setter; Mono keeps it in a private field.
+                typeof(EditorPart).GetField("webPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editorPart, part);
                 pane.Controls.Add(editorPart);
             }
 
