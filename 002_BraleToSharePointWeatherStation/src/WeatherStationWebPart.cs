@@ -724,11 +724,14 @@ namespace BraleTo.SharePoint.WeatherStation
 
             try
             {
-                WebResponse response = request.EndGetResponse(asyncResult);
-                System.IO.Stream responseStream = response.GetResponseStream();
-                XmlTextReader reader = new XmlTextReader(responseStream);
-                reader.XmlResolver = null;
-                XmlDocument doc = MsnWeatherRssHelper.ConvertRssToXml(reader);
+                XmlDocument doc;
+                using (WebResponse response = request.EndGetResponse(asyncResult))
+                {
+                    System.IO.Stream responseStream = response.GetResponseStream();
+                    XmlTextReader reader = new XmlTextReader(responseStream);
+                    reader.XmlResolver = null;
+                    doc = MsnWeatherRssHelper.ConvertRssToXml(reader);
+                }
 
                 this.Page.Cache.Insert("RSS: " + CurrentLocation, doc);
                 Bind3DayForecast(doc);

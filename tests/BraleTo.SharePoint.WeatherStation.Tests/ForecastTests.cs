@@ -44,4 +44,39 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
             Assert.Contains("<p>The weather feed of this city could not be read.</p>", page);
         }
     }
+
+    /// <summary>
+    /// J1: one browser picking the sample cities one after another, on a site of its own so that no
+    /// feed is cached yet.
+    /// </summary>
+    public class ForecastSequenceTests : IClassFixture<RunningSite>
+    {
+        private readonly RunningSite site;
+
+        public ForecastSequenceTests(RunningSite site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void EachCityPickedInTurnShowsItsOwnForecast()
+        {
+            var browser = new Browser();
+            this.site.InstallResources();
+            this.site.SetFeature(TestFarm.WeatherStationFeatureId, "Activate");
+            var page = browser.PostBack("default.aspx", browser.Get(string.Empty), "ddlCountrySelection", "Netherlands");
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "Amsterdam");
+            Assert.Contains("<th>Maandag<br />", page);
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "Rotterdam");
+            Assert.Contains("<th>Maandag<br />", page);
+
+            page = browser.PostBack("default.aspx", page, "ddlCountrySelection", "United Kingdom");
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "London");
+            Assert.Contains("<th>Monday<br />", page);
+
+            page = browser.PostBack("default.aspx", page, "ddlCountrySelection", "United States");
+            page = browser.PostBack("default.aspx", page, "ddlRegionSelection", "New York");
+            Assert.Contains("<th>Monday<br />", page);
+        }
+    }
 }
