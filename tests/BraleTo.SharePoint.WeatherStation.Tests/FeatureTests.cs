@@ -43,10 +43,25 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
                 farm.InstallResources();
                 File.Delete(Path.Combine(farm.FeaturesPath, "CcWeatherStation", "Lists", "WeatherLocations.stp"));
 
-                farm.Site.Features.Add(TestFarm.WeatherStationFeatureId);
+                Assert.Throws<FileNotFoundException>(() => farm.Site.Features.Add(TestFarm.WeatherStationFeatureId));
 
                 Assert.DoesNotContain(farm.Site.Features.Cast<SPFeature>(), feature => feature.DefinitionId == TestFarm.WeatherStationFeatureId);
                 Assert.Throws<ArgumentException>(() => farm.Site.RootWeb.Lists["Weather Locations"]);
+            }
+        }
+
+        [Fact]
+        public void SiteFeatureActivatedOutsideARequestCreatesTheListInItsOwnSite()
+        {
+            using (var farm = new TestFarm())
+            {
+                var site = farm.Site;
+                farm.InstallResources();
+                SPContext.Current = null;
+
+                site.Features.Add(TestFarm.WeatherStationFeatureId);
+
+                Assert.Equal(5, site.RootWeb.Lists["Weather Locations"].Items.Count);
             }
         }
 

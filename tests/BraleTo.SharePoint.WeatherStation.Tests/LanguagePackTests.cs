@@ -4,11 +4,13 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using System.IO;
     using System.Linq;
     using BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.TimerJobs;
+    using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Xunit;
 
     /// <summary>
-    /// J7, J8: the Dutch pack's installer feature and resource timer jobs, run as the host runs them.
+    /// J7-J9: the Dutch pack's installer feature, resource timer jobs and site feature, run as the
+    /// host runs them.
     /// </summary>
     public class LanguagePackTests
     {
@@ -44,6 +46,24 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
                 SPTimerService.RunDueJobs();
                 Assert.Equal(new[] { "WeldeLia.resx" }, Directory.GetFiles(folder).Select(Path.GetFileName));
                 Assert.False(SPFarm.Local.Properties.ContainsKey("WeldeLiaSolutionId"));
+            }
+        }
+
+        [Fact]
+        public void SiteFeatureCreatesTheDutchListOutsideARequestAndFailsWithoutItsTemplate()
+        {
+            using (var farm = new TestFarm())
+            {
+                var site = farm.Site;
+                SPContext.Current = null;
+
+                site.Features.Add(TestFarm.DutchFeatureId);
+                Assert.Equal(5, site.RootWeb.Lists["Weer Locaties"].Items.Count);
+
+                site.Features.Remove(TestFarm.DutchFeatureId);
+                File.Delete(Path.Combine(farm.FeaturesPath, "CcWeatherStation", "Lists", "WeatherLocations.stp"));
+                Assert.Throws<FileNotFoundException>(() => site.Features.Add(TestFarm.DutchFeatureId));
+                Assert.DoesNotContain(site.Features.Cast<SPFeature>(), feature => feature.DefinitionId == TestFarm.DutchFeatureId);
             }
         }
     }

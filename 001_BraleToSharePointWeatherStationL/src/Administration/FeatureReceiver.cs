@@ -23,12 +23,11 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Administration
                 // WeatherLocations.
                 this.UploadTemplate(BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Constants.WeatherStationListTemplatePath, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName);
 
-                // SPContext.Current is only set during a web request. Because the objects are
-                // opened here, inside the elevated delegate, they carry elevated rights, and the
-                // using blocks dispose them.
-                using (SPSite site = new SPSite(SPContext.Current.Site.Url))
+                // The feature's site and web are opened again here, inside the elevated delegate,
+                // so they carry elevated rights, and the using blocks dispose them.
+                using (SPSite site = new SPSite(web.Site.Url))
                 {
-                    using (SPWeb web1 = site.OpenWeb(SPContext.Current.Web.ServerRelativeUrl))
+                    using (SPWeb web1 = site.OpenWeb(web.ServerRelativeUrl))
                     {
                         // Creation is skipped when a list with this title already exists.
                         if (!ListExists(web1, "Weather Locations"))
@@ -88,8 +87,8 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Administration
         /// <param name="StrFileDescription">Template Description.</param>
         private void UploadTemplate(string StrFilePath, string StrFolderName, string StrFileTitle, string StrFileDescription)
         {
-            // This is the current request's web, not the elevated site opened in CreateLists.
-            SPWeb objWeb = SPContext.Current.Web;
+            // This is the feature's web, not the elevated site opened in CreateLists.
+            SPWeb objWeb = this.Web;
             try
             {
                 // ensure that updates are allow from the current web.

@@ -42,8 +42,8 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Administration
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
             SPSecurity.CodeToRunElevated deployment = null;
-            // Any exception from this block, including the rethrow below, ends in the empty
-            // catches at the end, so activation never fails through this method.
+            // Any exception from this block, including the rethrow below, is rethrown by the
+            // catches at the end, so the caller sees the activation fail.
             try
             {
                 // SetContext must run first, because Install and the rollback below both use Site
@@ -94,9 +94,11 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Administration
             }
             catch (NullReferenceException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -32,10 +32,10 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
 
                 UploadTemplate(Constants.WeatherStationListTemplatePath, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName);
                 // The site and web are reopened so the list template just uploaded is visible to
-                // GetCustomListTemplates, which the context web opened earlier may not see.
-                using (SPSite site = new SPSite(SPContext.Current.Site.Url))
+                // GetCustomListTemplates, which the feature's web opened earlier may not see.
+                using (SPSite site = new SPSite(web.Site.Url))
                 {
-                    using (SPWeb web1 = site.OpenWeb(SPContext.Current.Web.ServerRelativeUrl))
+                    using (SPWeb web1 = site.OpenWeb(web.ServerRelativeUrl))
                     {
                         //Creating the sharepoint list under the current web.
                         if (!ListExists(web1, "Weather Locations"))
@@ -126,8 +126,8 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
         /// </summary>
         private void UploadTemplate(string StrFilePath, string StrFolderName, string StrFileTitle, string StrFileDescription)
         {
-            // The context web is not disposed here because SharePoint owns it.
-            SPWeb web = SPContext.Current.Web;
+            // The feature's web is not disposed here because SharePoint owns it.
+            SPWeb web = this.Web;
             try
             {
                 web.AllowUnsafeUpdates = true;

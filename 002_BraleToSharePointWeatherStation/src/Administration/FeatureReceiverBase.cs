@@ -103,14 +103,16 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
                 TraceProvider.RegisterTraceProvider();
                 TraceProvider.WriteTrace(ex, this.GetType());
                 TraceProvider.UnregisterTraceProvider();
+                throw;
             }
             catch (Exception ex)
             {
-                // Every exception, including the rethrow above, ends here and is only traced, so
-                // activation never reports failure to the caller.
+                // Every exception, including the rethrow above, is traced and rethrown, so the
+                // caller sees the activation fail.
                 TraceProvider.RegisterTraceProvider();
                 TraceProvider.WriteTrace(ex, this.GetType());
                 TraceProvider.UnregisterTraceProvider();
+                throw;
             }
         }
 
