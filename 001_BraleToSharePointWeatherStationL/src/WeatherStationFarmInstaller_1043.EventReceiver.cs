@@ -19,7 +19,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL
         /// and application scope (Farm level) properties for the feature receiver.</param>
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
-            // Unlike the job helpers below, failures here are logged and then rethrown, so
+            // As in the job helpers below, failures here are logged and then rethrown, so
             // activation itself fails.
             try
             {
@@ -127,8 +127,8 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL
         /// <param name="WebApplication">The web application.</param>
         private static void InitialiseJobReset(SPWebApplication WebApplication)
         {
-            // Errors are only logged here. The calling receiver carries on, so the feature state
-            // changes even when no job was scheduled.
+            // Errors are logged here and rethrown, so the calling receiver fails when no job was
+            // scheduled.
             try
             {
                 if (WebApplication != null)
@@ -167,6 +167,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL
             catch (Exception ex)
             {
                 LogInformation.WriteLog("Exception : " + ex.ToString(), "InitialiseJobReset_WeatherStationLanguagePackFarmInstaller");
+                throw;
             }
         }
 
@@ -176,8 +177,8 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL
         /// <param name="WebApplication">The web application.</param>
         private static void InitialiseJobUpdate(SPWebApplication WebApplication)
         {
-            // Errors are only logged here. FeatureActivated does not see them and completes
-            // without a scheduled job.
+            // Errors are logged here and rethrown, so FeatureActivated fails when no job was
+            // scheduled.
             try
             {
                 if (WebApplication != null)
@@ -216,6 +217,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL
             catch (Exception ex)
             {
                 LogInformation.WriteLog("Exception : " + ex.ToString(), "FeatureActivated_InitialiseJobUpdate_WeatherStationLanguagePackFarmInstaller");
+                throw;
             }
         }
     }

@@ -43,8 +43,8 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
                             "Creating Timer job for adding resources",
                             "FeatureActivated_WeatherStationFarmInstaller");
 
-                        // InitialiseJobUpdate logs and swallows its own failures, so activation
-                        // still succeeds when the job could not be created.
+                        // InitialiseJobUpdate logs and rethrows its own failures, so activation
+                        // fails when the job could not be created.
                         InitialiseJobUpdate(site.WebApplication);
                         
                         site.AllowUnsafeUpdates = false;
@@ -90,7 +90,7 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
                         "Creating Timer job Update", "FeatureDeactivating_WeatherStationFarmInstaller");
 
                     // As on activation, failures inside InitialiseJobReset are logged and
-                    // swallowed, so deactivation proceeds regardless.
+                    // rethrown, so deactivation fails with them.
                     InitialiseJobReset(site.WebApplication);
                     
                     site.AllowUnsafeUpdates = false;
@@ -148,8 +148,8 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
                             LogInformation.WriteLog(
                                 "Found TimerJob : " + job.Name, "InitialiseJobReset_WeatherStationFarmInstaller");
                             // Deletes from the collection while enumerating it; if the enumerator
-                            // rejects the change, the catch below logs it and no new job is
-                            // created.
+                            // rejects the change, the catch below logs and rethrows it, and no new
+                            // job is created.
                             job.Delete();
                         }
                     }
@@ -177,6 +177,7 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
             {
                 LogInformation.WriteLog(
                     "Exception : " + ex.ToString(), "InitialiseJobReset_WeatherStationFarmInstaller");
+                throw;
             }
         }
 
@@ -232,6 +233,7 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
             {
                 LogInformation.WriteLog(
                     "Exception : " + ex.ToString(), "FeatureActivated_InitialiseJobUpdate_WeatherStationFarmInstaller");
+                throw;
             }
         }
     }
