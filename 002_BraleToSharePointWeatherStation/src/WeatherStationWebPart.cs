@@ -279,41 +279,40 @@ namespace BraleTo.SharePoint.WeatherStation
                     {
                         items = web.Lists[new Guid(this.ListGuid)].GetItems(query);
                     }
+
+                    if (items == null || items.Count == 0)
+                    {
+                        return;
+                    }
+
+                    try
+                    {
+                        DataTable dataTable = items.GetDataTable();
+
+                        DataTable uniqueValues =
+                                        dataTable.DefaultView.ToTable("CountryValues", true, new String[] { "Country" });
+
+                        new DataView(uniqueValues);
+
+                        this.ddlCountrySelection.DataSource = uniqueValues;
+                        this.ddlCountrySelection.DataTextField = "Country";
+
+                        this.ddlCountrySelection.DataValueField = "Country";
+
+                        this.ddlCountrySelection.DataBind();
+
+                        this.Page.Cache.Insert(cacheKeyCountries, items);
+                    }
+                    catch (Exception x)
+                    {
+                        ReportError(x, Utilities.GetLocalizedString("WebPart_msg_LocationsInvalidData"));
+                    }
                 }
 
             }
             catch (Exception ex)
             {
                 ReportError(ex, Utilities.GetLocalizedString("WebPart_msg_LocationNotFound"));
-            }
-
-
-            if (items == null || items.Count == 0)
-            {
-                return;
-            }
-
-            try
-            {
-                DataTable dataTable = items.GetDataTable();
-
-                DataTable uniqueValues =
-                                dataTable.DefaultView.ToTable("CountryValues", true, new String[] { "Country" });
-
-                new DataView(uniqueValues);
-
-                this.ddlCountrySelection.DataSource = uniqueValues;
-                this.ddlCountrySelection.DataTextField = "Country";
-
-                this.ddlCountrySelection.DataValueField = "Country";
-
-                this.ddlCountrySelection.DataBind();
-
-                this.Page.Cache.Insert(cacheKeyCountries, items);
-            }
-            catch (Exception x)
-            {
-                ReportError(x, "WebPart_msg_LocationsInvalidData");
             }
 
             if (ddlCountrySelection.Items.Count > 0)
@@ -381,47 +380,44 @@ namespace BraleTo.SharePoint.WeatherStation
                         { 
                             locations = web.Lists[new Guid(this.ListGuid)].Items;
                         }
+
+                        if (locations == null || locations.Count == 0)
+                        {
+                            return;
+                        }
+
+                        try
+                        {
+
+                            ddlRegionSelection.Items.Clear();
+                    
+                            foreach (SPListItem item in locations)
+                            {
+
+                                var culture = new System.Globalization.CultureInfo(1033);
+
+                                string displayText;
+
+                                displayText = item[Utilities.GetLocalizedString("WebPart_ListCol_DisplayText", culture)].ToString();
+                        
+                                ddlRegionSelection.Items.Add(new ListItem(displayText, (string)item["RSSLink"]));
+                    
+                            
+                            }
+
+                            this.Page.Cache.Insert(cacheKeyItems, locations);
+                    
+                        }
+                        catch (Exception ex)
+                        {
+                            ReportError(ex, Utilities.GetLocalizedString("WebPart_msg_LocationsInvalidData"));
+                        }
                     }
                     
                 }
                 catch (Exception ex)
                 {
                     ReportError(ex, Utilities.GetLocalizedString("WebPart_msg_LocationNotFound"));
-                }
-
-
-
-
-                if (locations == null || locations.Count == 0)
-                {
-                    return;
-                }
-
-                try
-                {
-
-                    ddlRegionSelection.Items.Clear();
-                    
-                    foreach (SPListItem item in locations)
-                    {
-
-                        var culture = new System.Globalization.CultureInfo(1033);
-
-                        string displayText;
-
-                        displayText = item[Utilities.GetLocalizedString("WebPart_ListCol_DisplayText", culture)].ToString();
-                        
-                        ddlRegionSelection.Items.Add(new ListItem(displayText, (string)item["RSSLink"]));
-                    
-                            
-                    }
-
-                    this.Page.Cache.Insert(cacheKeyItems, locations);
-                    
-                }
-                catch (Exception ex)
-                {
-                    ReportError(ex, "WebPart_msg_LocationsInvalidData");
                 }
             }
 
@@ -733,7 +729,7 @@ namespace BraleTo.SharePoint.WeatherStation
                     doc = MsnWeatherRssHelper.ConvertRssToXml(reader);
                 }
 
-                this.Page.Cache.Insert("RSS: " + CurrentLocation, doc);
+                this.Page.Cache.Insert("RSS: " + CurrentLocation, doc, null, DateTime.Now.AddMinutes(30), Cache.NoSlidingExpiration);
                 Bind3DayForecast(doc);
             }
             catch (Exception ex)
@@ -874,7 +870,7 @@ namespace BraleTo.SharePoint.WeatherStation
                 TraceProvider.RegisterTraceProvider();
                 TraceProvider.WriteTrace(TraceSeverity.High, "Could not convert verified time.", this.GetType());
                 TraceProvider.UnregisterTraceProvider();
-                return null;
+                return base.CreateEditorParts();
             }
          
 

@@ -27,8 +27,8 @@ namespace BraleTo.SharePoint.WeatherStation.ToolParts
         public ListChoiceEditorPart(string webUrl, string listGuid, string title)
         {
             this.title = title;
-            // Binds the list by GUID in the given web. If the lookup throws ArgumentException or
-            // SPException, List stays null and the part still builds.
+            // Binds the list by GUID in the given web. If the id is no GUID, or the lookup throws
+            // ArgumentException or SPException, List stays null and the part still builds.
             using (var web = SPContext.Current.Site.OpenWeb(webUrl))
             {
                 if (web != null)
@@ -42,6 +42,10 @@ namespace BraleTo.SharePoint.WeatherStation.ToolParts
                         List = null;
                     }
                     catch (SPException)
+                    {
+                        List = null;
+                    }
+                    catch (FormatException)
                     {
                         List = null;
                     }
@@ -71,6 +75,10 @@ namespace BraleTo.SharePoint.WeatherStation.ToolParts
                         List = null;
                     }
                     catch (SPException)
+                    {
+                        List = null;
+                    }
+                    catch (FormatException)
                     {
                         List = null;
                     }
