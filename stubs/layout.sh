@@ -10,7 +10,7 @@ run=${1:?usage: layout.sh RUN_FOLDER [BIN_FOLDER]}
 rm -rf "$run/hive" "$run/site"
 mkdir -p "$run/hive/template/features" "$run/hive/template/layouts" "$run/site"
 cp -r "$top/stubs/Hive/." "$run/hive/"
-for part in 002_BraleToSharePointWeatherStation 001_BraleToSharePointWeatherStationL; do
+for part in BraleTo.SharePoint.WeatherStation BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL; do
   mkdir -p "$run/hive/solutions/$part"
   cp "$top/$part/manifest.xml" "$run/hive/solutions/$part/"
   cp -r "$top/$part/Features/." "$run/hive/template/features/"

@@ -8,8 +8,8 @@ top=$(cd "$(dirname "$0")/.." && pwd)
 run=${RUN_FOLDER:-$top/run}
 port=${PORT:-8080}
 mkdir -p "$run" && run=$(cd "$run" && pwd)
-dotnet build "$top/001_BraleToSharePointWeatherStationL" -c Release -nologo -v quiet
-"$top/stubs/layout.sh" "$run" "$top/001_BraleToSharePointWeatherStationL/bin/Release/net48"
+dotnet build "$top/BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL" -c Release -nologo -v quiet
+"$top/stubs/layout.sh" "$run" "$top/BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL/bin/Release/net48"
 mkdir -p "$run/nginx"
 cat > "$run/nginx/nginx.conf" <<CONF
 daemon off;

@@ -85,7 +85,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
             using (var farm = new TestFarm())
             {
                 farm.InstallResources();
-                File.Delete(Path.Combine(farm.HivePath, "solutions", "002_BraleToSharePointWeatherStation", "manifest.xml"));
+                File.Delete(Path.Combine(farm.HivePath, "solutions", "BraleTo.SharePoint.WeatherStation", "manifest.xml"));
                 farm.Restart();
 
                 var refusal = Assert.Throws<InvalidOperationException>(() => farm.Site.Features.Add(TestFarm.InstallerFeatureId));
