@@ -97,7 +97,7 @@ namespace BraleTo.SharePoint.WeatherStation
                 }
                 else if (this.Page.Request.Cookies[stateKey] != null)
                 {
-                    return (string)this.Page.Request.Cookies[stateKey].Value;
+                    return this.Page.Request.Cookies[stateKey].Value;
                 }
                 else
                 {
@@ -292,8 +292,6 @@ namespace BraleTo.SharePoint.WeatherStation
                         DataTable uniqueValues =
                                         dataTable.DefaultView.ToTable("CountryValues", true, new String[] { "Country" });
 
-                        new DataView(uniqueValues);
-
                         this.ddlCountrySelection.DataSource = uniqueValues;
                         this.ddlCountrySelection.DataTextField = "Country";
 
@@ -396,9 +394,7 @@ namespace BraleTo.SharePoint.WeatherStation
 
                                 var culture = new System.Globalization.CultureInfo(1033);
 
-                                string displayText;
-
-                                displayText = item[Utilities.GetLocalizedString("WebPart_ListCol_DisplayText", culture)].ToString();
+                                string displayText = item[Utilities.GetLocalizedString("WebPart_ListCol_DisplayText", culture)].ToString();
                         
                                 ddlRegionSelection.Items.Add(new ListItem(displayText, (string)item["RSSLink"]));
                     
@@ -691,9 +687,7 @@ namespace BraleTo.SharePoint.WeatherStation
         /// <returns>Celsius temp</returns>
         private static int ConvertToCelsius(double fahrenheit)
         {
-            int convertedCelsius = Convert.ToInt32((0.5555555555555556 * (fahrenheit - 32)));
-            
-            return convertedCelsius;
+            return Convert.ToInt32(0.5555555555555556 * (fahrenheit - 32));
         }
 
         #endregion

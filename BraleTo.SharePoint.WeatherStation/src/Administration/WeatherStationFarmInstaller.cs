@@ -54,9 +54,7 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
                     }
                     else
                     {
-                        var msg = CC.Constants.SolutionNotDeployedExceptionMessage;
-
-                        throw new InvalidOperationException(msg);
+                        throw new InvalidOperationException(CC.Constants.SolutionNotDeployedExceptionMessage);
                     }
                 }
             }
