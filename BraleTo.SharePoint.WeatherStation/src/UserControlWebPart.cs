@@ -122,9 +122,9 @@ namespace BraleTo.SharePoint.WeatherStation
         {
             var spWeb = Microsoft.SharePoint.WebControls.SPControl.GetContextWeb(HttpContext.Current);
             var pathToSiteCollection = spWeb.Url;
-            using (var oElevatedSite = new Microsoft.SharePoint.SPSite(pathToSiteCollection))
+            using (var site = new Microsoft.SharePoint.SPSite(pathToSiteCollection))
             {
-                foreach (SPFeature item in oElevatedSite.Features)
+                foreach (SPFeature item in site.Features)
                 {
                     if (item != null)
                     {

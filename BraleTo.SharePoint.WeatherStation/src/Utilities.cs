@@ -13,50 +13,50 @@ namespace BraleTo.SharePoint.WeatherStation
 
         internal static string GetLocalizedString(string resourceKey)
         {
-            var key = string.Empty;
+            var resourceValue = string.Empty;
 
             try
             {
-                key = (string)HttpContext.GetGlobalResourceObject("CcWeatherStation", resourceKey, CultureInfo.CurrentCulture);
+                resourceValue = (string)HttpContext.GetGlobalResourceObject("CcWeatherStation", resourceKey, CultureInfo.CurrentCulture);
             }
             catch
             {
-                key = string.Empty;
+                resourceValue = string.Empty;
             }
 
-            return key ?? string.Empty;
+            return resourceValue ?? string.Empty;
         }
 
         internal static string GetLocalizedString(string resourceKey, CultureInfo cInfo)
         {
-            var key = string.Empty;
+            var resourceValue = string.Empty;
 
             try
             {
-                key = (string)HttpContext.GetGlobalResourceObject("CcWeatherStation", resourceKey, cInfo);
+                resourceValue = (string)HttpContext.GetGlobalResourceObject("CcWeatherStation", resourceKey, cInfo);
             }
             catch
             {
-                key = string.Empty;
+                resourceValue = string.Empty;
             }
 
-            return key ?? string.Empty;
+            return resourceValue ?? string.Empty;
         }
 
         internal static string GetLocalizedString(string classKey, string resourceKey)
         {
-            var key = string.Empty;
+            var resourceValue = string.Empty;
 
             try
             {
-                key = (string)HttpContext.GetGlobalResourceObject(classKey, resourceKey, CultureInfo.CurrentCulture);
+                resourceValue = (string)HttpContext.GetGlobalResourceObject(classKey, resourceKey, CultureInfo.CurrentCulture);
             }
             catch
             {
-                key = string.Empty;
+                resourceValue = string.Empty;
             }
 
-            return key ?? string.Empty;
+            return resourceValue ?? string.Empty;
         }
 
         #endregion

@@ -187,13 +187,13 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
         private byte[] GetFile(string StrFilePath)
         {
             //	Create a stream out of the file
-            StreamReader m_StreamReader = new StreamReader(StrFilePath);
+            StreamReader streamReader = new StreamReader(StrFilePath);
             // The whole file is read as raw bytes in one call, so the length must fit an int.
-            Stream buffer = m_StreamReader.BaseStream;
-            byte[] bytes = new byte[buffer.Length];
-            buffer.Read(bytes, 0, (int)buffer.Length);
-            buffer.Close();
-            m_StreamReader.Close();
+            Stream stream = streamReader.BaseStream;
+            byte[] bytes = new byte[stream.Length];
+            stream.Read(bytes, 0, (int)stream.Length);
+            stream.Close();
+            streamReader.Close();
             return bytes;
         }
     }
