@@ -21,7 +21,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Administration
             {
                 // The template is uploaded first. The list below is created from a template named
                 // WeatherLocations.
-                this.UploadTemplate(BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Constants.WeatherStationListTemplatePath, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName);
+                this.UploadTemplate(Constants.WeatherStationListTemplatePath, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName, Constants.WeatherStationTemplateName);
 
                 // The feature's site and web are opened again here, inside the elevated delegate,
                 // so they carry elevated rights, and the using blocks dispose them.
@@ -32,7 +32,7 @@ namespace BraleTo.SharePoint.WeatherStation.LanguagePacks.nlNL.Administration
                         // Creation is skipped when a list with this title already exists.
                         if (!ListExists(web1, "Weather Locations"))
                         {
-                            FeatureHelper.CreateListFromTemplate(web1, "WeatherLocations", "Weer Locaties", Utilities.GetLocalizedString("List_Description"));
+                            FeatureHelper.CreateListFromTemplate(web1, Constants.WeatherStationTemplateName, "Weer Locaties", Utilities.GetLocalizedString("List_Description"));
                         }
                     }
                 }

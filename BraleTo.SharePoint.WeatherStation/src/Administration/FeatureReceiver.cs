@@ -43,7 +43,7 @@ namespace BraleTo.SharePoint.WeatherStation.Administration
                             // Skipped when a list titled "Weather Locations" exists. FeatureHelper
                             // then checks again by the localized title, so activating twice never
                             // creates a duplicate.
-                            FeatureHelper.CreateListFromTemplate(web1, "WeatherLocations", Utilities.GetLocalizedString("List_Title"), Utilities.GetLocalizedString("List_Description"));
+                            FeatureHelper.CreateListFromTemplate(web1, Constants.WeatherStationTemplateName, Utilities.GetLocalizedString("List_Title"), Utilities.GetLocalizedString("List_Description"));
                         }
                     }
                 }
