@@ -3,7 +3,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using Xunit;
 
     /// <summary>
-    /// J9: the Dutch pack's site feature and the web part shown in nl-NL on the running site.
+    /// The Dutch pack's site feature and the web part shown in nl-NL on the running site.
     /// </summary>
     public class DutchTests : IClassFixture<RunningSite>
     {

@@ -3,7 +3,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using Xunit;
 
     /// <summary>
-    /// J2: the web part's editor in the tool pane of the running site.
+    /// The web part's editor in the tool pane of the running site.
     /// </summary>
     public class EditorTests : IClassFixture<RunningSite>
     {

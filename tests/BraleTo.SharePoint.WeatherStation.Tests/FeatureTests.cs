@@ -9,7 +9,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using Xunit;
 
     /// <summary>
-    /// J3-J5: Weather Station's site feature, installer feature and resource timer jobs, run as the
+    /// Weather Station's site feature, installer feature and resource timer jobs, run as the
     /// host runs them.
     /// </summary>
     public class FeatureTests

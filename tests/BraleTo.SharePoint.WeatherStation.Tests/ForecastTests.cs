@@ -4,7 +4,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using Xunit;
 
     /// <summary>
-    /// J1: the forecast web part on the running site, used as a browser uses it.
+    /// The forecast web part on the running site, used as a browser uses it.
     /// </summary>
     public class ForecastTests : IClassFixture<RunningSite>
     {
@@ -46,7 +46,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     }
 
     /// <summary>
-    /// J1: one browser picking the sample cities one after another, on a site of its own so that no
+    /// One browser picking the sample cities one after another, on a site of its own so that no
     /// feed is cached yet.
     /// </summary>
     public class ForecastSequenceTests : IClassFixture<RunningSite>

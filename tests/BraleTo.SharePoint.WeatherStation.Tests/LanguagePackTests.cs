@@ -9,7 +9,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using Xunit;
 
     /// <summary>
-    /// J7-J9: the Dutch pack's installer feature, resource timer jobs and site feature, run as the
+    /// The Dutch pack's installer feature, resource timer jobs and site feature, run as the
     /// host runs them.
     /// </summary>
     public class LanguagePackTests

@@ -9,7 +9,7 @@ namespace BraleTo.SharePoint.WeatherStation.Tests
     using Xunit;
 
     /// <summary>
-    /// J6: the licence status kept in the web's property bag, and its evaluation.
+    /// The licence status kept in the web's property bag, and its evaluation.
     /// </summary>
     public class LicensingTests
     {
